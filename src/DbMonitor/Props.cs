@@ -22,6 +22,10 @@ namespace JallaRel.DbMonitor
 		Flag0,
 		Flag1
 	}
+
+	internal struct MonitorSession {}
+
+	internal struct MonitorEntry {}
 	
 	/// <summary>
 	/// Method order must match the COM interface's vtable order. Adding or reordering methods
