@@ -24,7 +24,7 @@ static class Program {
 			bool handled = false;
 			((IDTCommandTarget)addin).QueryStatus(name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
 			((IDTCommandTarget)addin).Exec(name, vsCommandExecOption.vsCommandExecOptionDoDefault, ref variantIn, ref variantOut, ref handled);
-			Console.WriteLine(name + ": " + status + ", handled " + handled);
+			Console.WriteLine(name + ": status " + status + ", handled " + handled);
 		}
 		if (Application.OpenForms.Count > 0)
 			Application.Run(Application.OpenForms[0]);
