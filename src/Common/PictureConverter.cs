@@ -146,7 +146,7 @@ namespace JallaRel.Common {
       SetTextColor(memoryHDC, 0x000000);
 
       // blit the picture from the device context into the monochrome bitmap
-      BitBlt(maskHDC, 0, 0, bitmap.Width, bitmap.Height, memoryHDC, 0, 0, 0x440328);
+      BitBlt(maskHDC, 0, 0, bitmap.Width, bitmap.Height, memoryHDC, 0, 0, 0x00CC0020);
       
       // The mask is deselected before DeleteDC so that the bitmap stays valid and can be handed to
       // the picture below.
@@ -156,7 +156,7 @@ namespace JallaRel.Common {
       // restore the original bitmap into the memory device context
       SelectObject(memoryHDC, originalBitmapHandle);
       // The source bitmap goes back out of the memory DC, so the caller's picture stays usable.
-      SelectObject(memoryHDC, paletteHandle);
+      SelectPalette(memoryHDC, paletteHandle, true);
       DeleteDC(memoryHDC);
       ReleaseDC(0, hdc);
 
