@@ -108,7 +108,7 @@ namespace JallaRel.Common {
       // retrieve a bitmap description of the picture
       IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BitmapInfo)));
       // Fills a BITMAP header for the picture's handle. Only Width and Height are used below.
-      GetObjectA(((stdole.Picture)backgroundPicture).Handle, Marshal.SizeOf(typeof(BitmapInfo)),
+      GetObjectA(backgroundPicture.Handle, Marshal.SizeOf(typeof(BitmapInfo)),
         ptr);
       BitmapInfo bitmap = (BitmapInfo)
                         Marshal.PtrToStructure(ptr, typeof(BitmapInfo));
@@ -125,7 +125,7 @@ namespace JallaRel.Common {
       // deleted.
       IntPtr paletteHandle = SelectPalette(memoryHDC, hPal, true);
       RealizePalette(memoryHDC);
-      IntPtr originalBitmapHandle = SelectObject(memoryHDC, (IntPtr)((stdole.Picture)backgroundPicture).Handle);
+      IntPtr originalBitmapHandle = SelectObject(memoryHDC, (IntPtr)backgroundPicture.Handle);
 
       // create a 1 bit per pixel monochrome bitmap
       IntPtr maskBitmapHandle = CreateBitmap(bitmap.Width, bitmap.Height, 1, 1, IntPtr.Zero);
@@ -136,11 +136,11 @@ namespace JallaRel.Common {
       ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(int)));
       // Maps the color through the halftone palette to a COLORREF, which is written to ptr.
       OleTranslateColor(ColorTranslator.ToWin32(newBackgroundColor), hPal, ptr);
-      int ftColor = Marshal.ReadInt32(ptr);
+      int colorRef = Marshal.ReadInt32(ptr);
       Marshal.FreeHGlobal(ptr);
 
       // set the background color
-      SetBkColor(memoryHDC, ftColor);
+      SetBkColor(memoryHDC, colorRef);
 
       // set the color for a monochrome bitmap
       SetTextColor(memoryHDC, 0x000000);
@@ -169,10 +169,10 @@ namespace JallaRel.Common {
       pictDesc.Reserved1 = 0;
       pictDesc.Reserved2 = 0;
 
-      Guid IID_IDispatch = new Guid("{7BF80980-BF32-101A-8BBB-00AA00300CAB}");
+      Guid IID_IPicture = new Guid("{7BF80980-BF32-101A-8BBB-00AA00300CAB}");
       // fOwn true hands the mask to the picture, which destroys it when released. The caller must
       // not delete maskBitmapHandle.
-      return (stdole.StdPicture)OleCreatePictureIndirect(ref pictDesc, ref IID_IDispatch, true);
+      return (stdole.StdPicture)OleCreatePictureIndirect(ref pictDesc, ref IID_IPicture, true);
     }
 
 
