@@ -85,10 +85,10 @@ namespace JallaRel.Oracle.Addin {
 				new System.Drawing.Bitmap(typeof(OracleAddin), "OraclePackageWizard.bmp"));
 			// The data adapter wizard command gets true here only when DBMonitor is absent, the
 			// same case that declares the download command above.
-			bool IsDataAdapterWizards = !IsDbMonitorInstalled();
+			bool isDbMonitorMissing = !IsDbMonitorInstalled();
 			DeclareCommand(DataAdapterWizardName, DataAdapterWizardCmdName, DataAdapterWizardCmdTooltip,
-				IsDataAdapterWizards, new System.Drawing.Bitmap(typeof(OracleAddin), "DataSetWizard.bmp"));
-			if (!IsDataAdapterWizards) {
+				isDbMonitorMissing, new System.Drawing.Bitmap(typeof(OracleAddin), "DataSetWizard.bmp"));
+			if (!isDbMonitorMissing) {
 				DeclareCommand("DBMonitor", DbMonitorRunCaption, DbMonitorRunTooltip, true,
 					new System.Drawing.Bitmap(typeof(OracleAddin), "DbMonitor.bmp"));
 			}
